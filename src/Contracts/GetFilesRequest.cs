@@ -1,0 +1,3 @@
+namespace DrasaLix.Contracts.Files;
+
+public record GetFilesRequest(IReadOnlyCollection<Guid> FileIds, bool IncludeUrls);

@@ -1,0 +1,8 @@
+namespace DrasaLix.Contracts.Files;
+
+public enum StoredFileStatusDto
+{
+    Pending,
+    Uploaded,
+    InUse,
+}
