@@ -1,6 +1,6 @@
 namespace DrasaLix.Contracts.Files;
 
-public class StoredFileDto
+public record StoredFileDto
 {
     public Guid Id { get; init; }
 
